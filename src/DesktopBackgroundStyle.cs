@@ -1,0 +1,9 @@
+namespace TalraTro
+{
+    public enum DesktopBackgroundStyle
+    {
+        Stretched,
+        Centered,
+        Tiled
+    }
+}

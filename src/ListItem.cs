@@ -1,0 +1,22 @@
+namespace TalraTro
+{
+    /// <summary>
+    /// A combo box entry: Text is shown, Value is saved.
+    /// </summary>
+    public class ListItem
+    {
+        public ListItem(string text, string value)
+        {
+            Text = text;
+            Value = value;
+        }
+
+        public string Text { get; set; }
+        public string Value { get; set; }
+
+        public override string ToString()
+        {
+            return Text;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Collections.ObjectModel;
+
+namespace ThrumbsViewer
+{
+    public class ThrumbViewModelCollection : ObservableCollection<ThrumbViewModel>
+    {
+    }
+}
