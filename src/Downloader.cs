@@ -184,9 +184,9 @@ namespace TalraTro
             {
                 updateStatusText("O Woe, no connect to the Internet",false);
             }
-            // Clears the status line after the final message.
-            updateStatusText("",false);
+            // Shows the final message for 2 seconds, then clears the status line.
             Thread.Sleep(2000);
+            updateStatusText("",false);
             downloadStatus = -1;
             MainWindow.Instance.IsBeginDownload = false;
             // Thumbnails are reloaded only when something was found and the connection is still

@@ -780,7 +780,7 @@ namespace TalraTro
 
         private void DesktopBackgroundStyleComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
-            WallpaperDownloadSettings.settings.WallpaperStyle = DesktopBackgroundStyleComboBox.SelectedValue.ToString();
+            WallpaperDownloadSettings.settings.WallpaperStyle = DesktopBackgroundStyleComboBox.SelectedItem.ToString();
             WallpaperDownloadSettings.settings.Save();
             settingsTab.Focus();
         }

@@ -135,9 +135,9 @@ namespace TalraTro
                                     wallpaper.WallpaperName = wallpaperName2;
                                     if (!Downloader.isWallpaperExist(wallpaperName2))
                                     {
-                                       // Keyed by the bare title, so when two items share a title
-                                       // only the last one is kept.
-                                       WallpapersList[wallpaperName]=wallpaper;
+                                       // Keyed by the file name, so items that share a title but
+                                       // not a date are all kept.
+                                       WallpapersList[wallpaperName2]=wallpaper;
                                     }
                                 }
 
@@ -198,9 +198,8 @@ namespace TalraTro
 
                     HtmlDocument docLastPage = new HtmlDocument();
                     string htmlLastPage = FetchPicPage(lastPageUrl);
-                    // An empty last page returns before the queueing loop, so no Netbian entry
-                    // from this search is queued at all.
-                    if (string.IsNullOrEmpty(htmlLastPage)) return;
+                    // An empty last page goes on to the next entry, as the other failures do.
+                    if (string.IsNullOrEmpty(htmlLastPage)) continue;
                     docLastPage.LoadHtml(htmlLastPage);
                     HtmlNode imageNode = docLastPage.GetElementbyId("endbz");
                     if (imageNode == null)
