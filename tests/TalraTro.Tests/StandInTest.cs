@@ -18,7 +18,6 @@ namespace TalraTro.Tests
     public abstract class StandInTest : IDisposable
     {
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-        protected readonly int Port;
         private readonly StubSites sites;
 
         protected StandInTest()
@@ -26,11 +25,11 @@ namespace TalraTro.Tests
             Directory.CreateDirectory(Folder);
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
-            Port = ((IPEndPoint)free.LocalEndpoint).Port;
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
-            sites = new StubSites(Folder, Port);
+            sites = new StubSites(Folder, port);
             sites.Start();
-            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", Port);
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
             Downloader.wallpapers.Clear();
             Share.DownloadList.Clear();
         }
