@@ -31,11 +31,11 @@ namespace TalraTro
                     XmlDocument xd;
                     XmlNodeList xnl;
                     try{
-                       var tmpRequuest= WebRequest.Create(string.Format("http://www.bing.com/HPImageArchive.aspx?format=xml&idx={0}&n=1&mbl=8&mkt={1}", i, mkt));
+                       var tmpRequuest= WebRequest.Create(string.Format("http://www.bing.com/HPImageArchive.aspx?format=xml&idx={0}&n=8&mbl=8&mkt={1}", i, mkt));
                        tmpRequuest.Timeout = 10000;
                         targetResponse = tmpRequuest.GetResponse();
                     }
-                    catch (Exception) { return; }
+                    catch (Exception) { break; }
                     using (targetResponse)
                     {
                         using (reader = new StreamReader(targetResponse.GetResponseStream(), System.Text.Encoding.GetEncoding("utf-8")))
@@ -129,8 +129,10 @@ namespace TalraTro
                 req.Method = "HEAD";
                 req.Timeout = 2000;
                 req.ServicePoint.ConnectionLimit = int.MaxValue;
-                HttpWebResponse response = (HttpWebResponse)req.GetResponse();
-                return (response.StatusCode == HttpStatusCode.OK);
+                using (HttpWebResponse response = (HttpWebResponse)req.GetResponse())
+                {
+                    return (response.StatusCode == HttpStatusCode.OK);
+                }
             }
             catch
             {

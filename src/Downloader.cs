@@ -165,6 +165,8 @@ namespace TalraTro
                             }
                             catch (Exception exp)
                             {
+                                wallpapers.RemoveAt(0);
+                                downloadStatus = 0;
                                 Common.LogUtil.WriteError(exp, AppDomain.CurrentDomain.BaseDirectory + "Log");
                             }
                             Thread.Sleep(300);

@@ -433,7 +433,7 @@ namespace TalraTro
             string Description = string.Empty;
             string NewVersion = string.Empty;
             string UpdateUrl = string.Empty;
-            System.Collections.ArrayList UpdateInfo = Share.GetSource("http://updates.example/UpdateInfo/TalraTro");
+            System.Collections.ArrayList UpdateInfo = Share.GetSource("https://updates.example/UpdateInfo/TalraTro");
             if (UpdateInfo != null && UpdateInfo.Count >= 2)
             {//2个基本元素:最新版本号+下载地址+文件更新描述
                 try
@@ -452,7 +452,8 @@ namespace TalraTro
                 System.Diagnostics.FileVersionInfo myVersionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
                 //得到当前软件版本
                 string iniVersion = myVersionInfo.FileVersion;
-                if (int.Parse(NewVersion.Replace(".", string.Empty)) > int.Parse(iniVersion.Replace(".", string.Empty)))
+                Version latestVersion;
+                if (Version.TryParse(NewVersion, out latestVersion) && latestVersion > new Version(iniVersion))
                 {
                     this.Dispatcher.Invoke(new Share.CrossDelegate(() =>
                     {

@@ -78,6 +78,7 @@ namespace TalraTro
             if (FetchPicPage("http://www.netbian.com/") == string.Empty) return;
             docNetbian.LoadHtml(FetchPicPage("http://www.netbian.com/"));
             HtmlNode bodyNode = docNetbian.GetElementbyId("main");
+            if (bodyNode == null) return;
             foreach (HtmlNode node in bodyNode.ChildNodes)
             {
                 if (node.Attributes["class"] != null && node.Attributes["class"].Value == "list")
@@ -174,16 +175,18 @@ namespace TalraTro
                 {
                     // The "//" path searches the whole page, so every child node gives the same
                     // result.
-                    HtmlNode tempNode = HtmlNode.CreateNode(node.SelectSingleNode("//*[@class=\"cc\"]").OuterHtml);
-                    if (tempNode == null)
+                    HtmlNode ccNode = node.SelectSingleNode("//*[@class=\"cc\"]");
+                    if (ccNode == null)
                     {
                         continue;
                     }
-                    HtmlNode tempNode2 = HtmlNode.CreateNode(tempNode.SelectSingleNode("//select").OuterHtml);
-                    if (tempNode2 == null)
+                    HtmlNode tempNode = HtmlNode.CreateNode(ccNode.OuterHtml);
+                    HtmlNode selectNode = tempNode.SelectSingleNode("//select");
+                    if (selectNode == null)
                     {
                         continue;
                     }
+                    HtmlNode tempNode2 = HtmlNode.CreateNode(selectNode.OuterHtml);
                     pageCount = tempNode2.FirstChild.NextSibling.InnerText; //最后一页
                     if (pageCount == null)
                     {
@@ -208,7 +211,12 @@ namespace TalraTro
                     }
                     foreach (HtmlNode node in imageNode.ChildNodes)
                     {
-                        HtmlNode tempNode1 = HtmlNode.CreateNode(node.SelectSingleNode("//table").OuterHtml);
+                        HtmlNode tableNode = node.SelectSingleNode("//table");
+                        if (tableNode == null)
+                        {
+                            continue;
+                        }
+                        HtmlNode tempNode1 = HtmlNode.CreateNode(tableNode.OuterHtml);
                         string wallpaperUrlTemp = tempNode1.SelectSingleNode("/table[1]/tr[1]/td[1]/img[1]/@src[1]").Attributes["src"].Value;
                         wallpaperUrl = wallpaperUrlTemp;                        
                     }

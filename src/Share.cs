@@ -19,7 +19,7 @@ namespace TalraTro
             // Removes each listed string in order, and multi-character entries such as "--" and
             // "@@" are removed whole. Brackets are removed too, so "Bing[20130808]Foo.jpg" becomes
             // "Bing20130808Foo.jpg".
-            string badstr = "@@,+,',--,%,^,&,?,(,),<,>,[,],{,},/,\\,;,:,\",\"\",\t";
+            string badstr = "@@,+,',--,%,^,&,?,(,),<,>,[,],{,},/,\\,;,:,\",\"\",\t,*,|";
 
             badcharArray = badstr.Split(new char[] { ',' });
 

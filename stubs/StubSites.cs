@@ -7,7 +7,8 @@
 //                 picture pages and last pages; a last page exists where its image file does
 //   natgeo.txt    lines "yyyy-MM-dd|title": the newest is the photo of the day
 //   HOST/PATH     any other file is served as it is, at http://HOST/PATH (images, and
-//                 updates.example/UpdateInfo/TalraTro); everything else is 404.
+//                 updates.example/UpdateInfo/TalraTro), in place of any page built above;
+//                 HOST/index.htm is served at http://HOST/; everything else is 404.
 // Start: mono StubSites.exe FOLDER PORT, then run the program with http_proxy=http://127.0.0.1:PORT.
 using System;
 using System.Collections.Generic;
@@ -82,9 +83,13 @@ namespace TalraTro.Stubs
         {
             string host = context.Request.Url.Host;
             string path = context.Request.Url.AbsolutePath;
-            string file = Path.Combine(folder, host + path);
+            string file = Path.Combine(folder, host + (path == "/" ? "/index.htm" : path));
             byte[] body = null;
-            if (host == "www.bing.com" && path == "/HPImageArchive.aspx")
+            if (File.Exists(file))
+            {
+                body = File.ReadAllBytes(file);
+            }
+            else if (host == "www.bing.com" && path == "/HPImageArchive.aspx")
             {
                 body = Encoding.UTF8.GetBytes(BingArchive(context.Request.QueryString));
             }
@@ -95,10 +100,6 @@ namespace TalraTro.Stubs
             else if (host == "photography.nationalgeographic.com" && path == "/photography/photo-of-the-day/")
             {
                 body = NatGeoPage();
-            }
-            else if (File.Exists(file))
-            {
-                body = File.ReadAllBytes(file);
             }
             if (body == null)
             {

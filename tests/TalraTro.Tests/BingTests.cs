@@ -14,18 +14,17 @@ namespace TalraTro.Tests
         }
 
         [Fact]
-        public void NormalQueuesEachMarketsNewPictureFallingBackToTheGivenSize()
+        public void NormalQueuesEachMarketsNewPicturesFallingBackToTheGivenSize()
         {
             WallpaperDownloadSettings.settings.BingWallPaperResolution = "Normal";
             Bing.SearchBing();
 
-            Assert.Equal(2, Downloader.wallpapers.Count);
+            Assert.Equal(new[] { "Bing20261212Owl.jpg", "Bing20261211Old.jpg", "Bing20261210Lake.jpg" }, Downloader.wallpapers.Select(w => w.FileName));
             Downloader.Wallpaper owl = Downloader.wallpapers[0];
             Assert.Equal("http://www.bing.com/az/hprichbg/rb/Owl_EN-US_1366x768.jpg", owl.Path);
-            Assert.Equal("Bing20261212Owl.jpg", owl.FileName);
             Assert.Equal("An owl (c) A", owl.Title);
             Assert.Equal("20261212", owl.FileDate);
-            Assert.Equal("http://www.bing.com/az/hprichbg/rb/Lake_ZH-CN_1920x1200.jpg", Downloader.wallpapers[1].Path);
+            Assert.Equal("http://www.bing.com/az/hprichbg/rb/Lake_ZH-CN_1920x1200.jpg", Downloader.wallpapers[2].Path);
         }
 
         [Fact]
