@@ -31,9 +31,9 @@ namespace TalraTro
                     XmlDocument xd;
                     XmlNodeList xnl;
                     try{
-                       var tmpRequuest= WebRequest.Create(string.Format("http://www.bing.com/HPImageArchive.aspx?format=xml&idx={0}&n=8&mbl=8&mkt={1}", i, mkt));
-                       tmpRequuest.Timeout = 10000;
-                        targetResponse = tmpRequuest.GetResponse();
+                       var request= WebRequest.Create(string.Format("http://www.bing.com/HPImageArchive.aspx?format=xml&idx={0}&n=8&mbl=8&mkt={1}", i, mkt));
+                       request.Timeout = 10000;
+                        targetResponse = request.GetResponse();
                     }
                     catch (Exception) { break; }
                     using (targetResponse)

@@ -72,9 +72,9 @@ namespace TalraTro
             var Menu_Show = new System.Windows.Forms.MenuItem("显示");
             Menu_Show.Click += menu_Click;
 
-            var Menu_Cancle = new System.Windows.Forms.MenuItem("退出");
-            Menu_Cancle.Click += exit_Click;
-            var Menu_List = new System.Windows.Forms.MenuItem[] { Menu_Show, Menu_Cancle };
+            var Menu_Exit = new System.Windows.Forms.MenuItem("退出");
+            Menu_Exit.Click += exit_Click;
+            var Menu_List = new System.Windows.Forms.MenuItem[] { Menu_Show, Menu_Exit };
             notifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu(Menu_List);
 
             this.StateChanged += new EventHandler(SysTray_StateChanged);
@@ -283,7 +283,7 @@ namespace TalraTro
             LatestImageComboBox.ItemsSource = liMaxItem;
             LatestImageComboBox.DisplayMemberPath = "Text";
             LatestImageComboBox.SelectedValuePath = "Value";
-            LatestImageComboBox.SelectedIndex = GetSelectedMaxIemIndex(WallpaperDownloadSettings.settings.MaxItem);
+            LatestImageComboBox.SelectedIndex = GetSelectedMaxItemIndex(WallpaperDownloadSettings.settings.MaxItem);
             LatestImageComboBox.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(LatestImageComboBox_SelectedIndexChanged);
 
             HyLinkUpdateNow.Click += new RoutedEventHandler(HyLinkUpdateNow_LinkClicked);
@@ -629,7 +629,7 @@ namespace TalraTro
             return selected;
         }
 
-        private int GetSelectedMaxIemIndex(string selectedValue)
+        private int GetSelectedMaxItemIndex(string selectedValue)
         {
             int selected = 1;
             switch (selectedValue)

@@ -98,11 +98,11 @@ namespace TalraTro
                             {
                                 if (pChild.Name == "a")
                                 {
-                                    foreach (HtmlAttribute herf in pChild.Attributes)
+                                    foreach (HtmlAttribute attribute in pChild.Attributes)
                                     {
-                                        if (herf.Name == "href")
+                                        if (attribute.Name == "href")
                                         {
-                                            wallpaper.WebUrl = pageNetbian + herf.Value;
+                                            wallpaper.WebUrl = pageNetbian + attribute.Value;
                                         }
                                     }
                                 }
