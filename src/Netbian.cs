@@ -83,10 +83,10 @@ namespace TalraTro
             {
                 if (node.Attributes["class"] != null && node.Attributes["class"].Value == "list")
                 {
-                    HtmlNode tempNode = HtmlNode.CreateNode(node.OuterHtml);
+                    HtmlNode listCopy = HtmlNode.CreateNode(node.OuterHtml);
                     // Copying the list into its own node limits the "//li" search to this list
                     // instead of the whole page.
-                    HtmlNodeCollection htmlnodeList = tempNode.SelectNodes("//li");
+                    HtmlNodeCollection htmlnodeList = listCopy.SelectNodes("//li");
                     if (htmlnodeList != null)
                     {
                         foreach (HtmlNode pli in htmlnodeList)
@@ -132,13 +132,13 @@ namespace TalraTro
                                 {
                                     // Builds the duplicate key and file name, e.g.
                                     // "Netbian[20130808]Name.jpg".
-                                    string wallpaperName2 = string.Format("{0}[{1}]{2}.jpg", "Netbian", wallpaper.WallpaperUpdateDate, wallpaper.WallpaperName);
-                                    wallpaper.WallpaperName = wallpaperName2;
-                                    if (!Downloader.isWallpaperExist(wallpaperName2))
+                                    string wallpaperFileName = string.Format("{0}[{1}]{2}.jpg", "Netbian", wallpaper.WallpaperUpdateDate, wallpaper.WallpaperName);
+                                    wallpaper.WallpaperName = wallpaperFileName;
+                                    if (!Downloader.isWallpaperExist(wallpaperFileName))
                                     {
                                        // Keyed by the file name, so items that share a title but
                                        // not a date are all kept.
-                                       WallpapersList[wallpaperName2]=wallpaper;
+                                       WallpapersList[wallpaperFileName]=wallpaper;
                                     }
                                 }
 
@@ -180,14 +180,14 @@ namespace TalraTro
                     {
                         continue;
                     }
-                    HtmlNode tempNode = HtmlNode.CreateNode(ccNode.OuterHtml);
-                    HtmlNode selectNode = tempNode.SelectSingleNode("//select");
+                    HtmlNode ccCopy = HtmlNode.CreateNode(ccNode.OuterHtml);
+                    HtmlNode selectNode = ccCopy.SelectSingleNode("//select");
                     if (selectNode == null)
                     {
                         continue;
                     }
-                    HtmlNode tempNode2 = HtmlNode.CreateNode(selectNode.OuterHtml);
-                    pageCount = tempNode2.FirstChild.NextSibling.InnerText; //最后一页
+                    HtmlNode selectCopy = HtmlNode.CreateNode(selectNode.OuterHtml);
+                    pageCount = selectCopy.FirstChild.NextSibling.InnerText; //最后一页
                     if (pageCount == null)
                     {
                         continue;
@@ -216,9 +216,8 @@ namespace TalraTro
                         {
                             continue;
                         }
-                        HtmlNode tempNode1 = HtmlNode.CreateNode(tableNode.OuterHtml);
-                        string wallpaperUrlTemp = tempNode1.SelectSingleNode("/table[1]/tr[1]/td[1]/img[1]/@src[1]").Attributes["src"].Value;
-                        wallpaperUrl = wallpaperUrlTemp;                        
+                        HtmlNode tableCopy = HtmlNode.CreateNode(tableNode.OuterHtml);
+                        wallpaperUrl = tableCopy.SelectSingleNode("/table[1]/tr[1]/td[1]/img[1]/@src[1]").Attributes["src"].Value;
                     }
                 }
                 // When no page count is found the url stays null, and the entry is still queued.
