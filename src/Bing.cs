@@ -56,12 +56,11 @@ namespace TalraTro
                                     string imgName = url.Substring(url.LastIndexOf("/") + 1, url.Length - url.LastIndexOf("/") - 1);
                                     string fileName = imgName.Split(new char[] { '_' })[0] + ".jpg";
                                     string startDate = xn.SelectSingleNode("startdate").InnerText;
-                                    string fileDate = startDate;
                                     // This name is the duplicate key, e.g.
                                     // "Bing[20130808]Foo.jpg". The same picture under another
                                     // start date counts as new, but the same date seen again in
                                     // another market does not.
-                                    string wallpaperName = string.Format("{0}[{1}]{2}", "Bing", fileDate, fileName);
+                                    string wallpaperName = string.Format("{0}[{1}]{2}", "Bing", startDate, fileName);
                                     if (!Downloader.isWallpaperExist(wallpaperName))
                                     {
                                         System.Threading.Thread.Sleep(200);

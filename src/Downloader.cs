@@ -128,7 +128,7 @@ namespace TalraTro
                             // gives "2013-7-9", "2013079" gives "2013-07-9", and "20130808" gives
                             // "2013-08-08". Six characters is the least that works, and only the
                             // first eight are used.
-                            if (strFileDate != null && !string.IsNullOrEmpty(strFileDate))
+                            if (!string.IsNullOrEmpty(strFileDate))
                             {
                                 if (strFileDate.Length <= 6)
                                 {
@@ -253,14 +253,12 @@ namespace TalraTro
                         updateStatusText("Download " + info[2] + " ...", false);
                         Stream stream = rsp.GetResponseStream();
                         Stream file = new FileStream(info[1], FileMode.Create);
-                        long totalDownloadedByte = 0;
                         byte[] by = new byte[1024];
-                        int osize = stream.Read(by, 0, (int)by.Length);
+                        int osize = stream.Read(by, 0, by.Length);
                         while (osize > 0)
                         {
-                            totalDownloadedByte = osize + totalDownloadedByte;
                             file.Write(by, 0, osize);
-                            osize = stream.Read(by, 0, (int)by.Length);
+                            osize = stream.Read(by, 0, by.Length);
                         }
                         file.Close();
                         stream.Close();
@@ -285,7 +283,6 @@ namespace TalraTro
                 }
                 catch (WebException exp)
                 {
-                    exp.StackTrace.ToString();
                     Trace.WriteLine(exp.Message);
                     Common.LogUtil.WriteError(exp, AppDomain.CurrentDomain.BaseDirectory + "Log");
                     continue;
@@ -312,14 +309,12 @@ namespace TalraTro
                 updateStatusText("Download " + info[2] + " ...", false);
                 Stream stream = rsp.GetResponseStream();
                 Stream file = new FileStream(info[1], FileMode.Create);
-                long totalDownloadedByte = 0;
                 byte[] by = new byte[1024];
-                int osize = stream.Read(by, 0, (int)by.Length);
+                int osize = stream.Read(by, 0, by.Length);
                 while (osize > 0)
                 {
-                    totalDownloadedByte = osize + totalDownloadedByte;
                     file.Write(by, 0, osize);
-                    osize = stream.Read(by, 0, (int)by.Length);
+                    osize = stream.Read(by, 0, by.Length);
                 }
                 file.Close();
                 stream.Close();

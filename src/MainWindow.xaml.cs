@@ -181,7 +181,6 @@ namespace TalraTro
         private void OnChanged(object source, FileSystemEventArgs e)
         {
             if (IsBeginDownload) return;
-            string m_strFileName = string.Format("File: {0} {1}", e.FullPath, e.ChangeType);
 
             if (LoadThumbnailChangedT != null && LoadThumbnailChangedT.IsAlive)
             {
@@ -194,7 +193,6 @@ namespace TalraTro
         private void OnRenamed(object source, RenamedEventArgs e)
         {
             if (IsBeginDownload) return;
-            string m_strFileName = string.Format("File: {0} renamed to {1}", e.OldFullPath, e.FullPath);
             if (LoadThumbnailRenameT != null && LoadThumbnailRenameT.IsAlive)
             {
                 LoadThumbnailRenameT.Abort();
@@ -441,7 +439,7 @@ namespace TalraTro
                     NewVersion = UpdateInfo[0].ToString().Trim();//最新版本
                     UpdateUrl = UpdateInfo[1].ToString().Trim();//下载地址
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     return;
                 }
@@ -823,9 +821,8 @@ namespace TalraTro
                 {
                     downloadWallpaper();
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
-                    string s = ex.Message;
                 }
             }
             UpdateTimer.Start();

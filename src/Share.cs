@@ -93,7 +93,6 @@ namespace TalraTro
             catch (Exception exp)
             {
                 Common.LogUtil.WriteError(exp, AppDomain.CurrentDomain.BaseDirectory + "Log");
-                arrList = null;
                 return null;
             }
 
