@@ -117,7 +117,7 @@ namespace TalraTro
                 }
                 else
                 {
-                    jianbian();
+                    FadeIn();
                     this.WindowState = WindowState.Maximized;
                     this.Visibility = Visibility.Visible;
                     //显示窗口
@@ -132,7 +132,7 @@ namespace TalraTro
             }
         }
 
-        private void jianbian()
+        private void FadeIn()
         {
             var storyboard = new Storyboard();
             this.Resources.Add(Guid.NewGuid().ToString(), storyboard);

@@ -37,22 +37,22 @@ namespace TalraTro
         /// <param name="Str">文件名</param>
         public static void AddDownloadList(string Str)
         {           
-            StreamWriter readFile;
+            StreamWriter writer;
             if (!File.Exists(DownloadListPath))
             {
                 using (FileStream fs = new FileStream(DownloadListPath, FileMode.Create))
                 {
-                    using (readFile = new StreamWriter(fs, System.Text.Encoding.Default))
+                    using (writer = new StreamWriter(fs, System.Text.Encoding.Default))
                     {
-                        readFile.WriteLine(Str);
+                        writer.WriteLine(Str);
                     }
                 }
             }
             else
             {
-                using (readFile = new StreamWriter(DownloadListPath, true, System.Text.Encoding.Default))
+                using (writer = new StreamWriter(DownloadListPath, true, System.Text.Encoding.Default))
                 {
-                    readFile.WriteLine(Str);
+                    writer.WriteLine(Str);
                 }
             }
         }
